@@ -29,7 +29,7 @@ namespace Piratfisk
 			Vector2 m_input = new Vector2(horizontal, vertical);
 			float m_range;
 
-			if(mController.Type == Gamepad.GamepadTypes.Dualshock)
+			if(mController.Type == Gamepad.GamepadType.Keyboard)
 			{
 				m_range = 1.0f;
 			}

@@ -71,9 +71,9 @@ namespace Piratfisk.Effects
             }
 
             m_vertexBuffer = new DynamicVertexBuffer(GameSettings.GraphicsDevice,
-                                    VertexPositionColorTexture.SizeInBytes * m_vertexList.Length, BufferUsage.WriteOnly);
-            m_indexBuffer = new DynamicIndexBuffer(GameSettings.GraphicsDevice, 2 * m_indexList.Length,
-                                                   BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+                                    VertexPositionColorTexture.VertexDeclaration, m_vertexList.Length, BufferUsage.WriteOnly);
+            m_indexBuffer = new DynamicIndexBuffer(GameSettings.GraphicsDevice, IndexElementSize.SixteenBits,
+                                                   m_indexList.Length, BufferUsage.WriteOnly);
             m_vertexBuffer.SetData(m_vertexList);
             m_indexBuffer.SetData(m_indexList);
         }
@@ -82,32 +82,25 @@ namespace Piratfisk.Effects
         {
             spriteBatch.End();
             GraphicsDevice device = GameSettings.GraphicsDevice;
-            device.VertexDeclaration = PiratefishGame.BasicVertexDeclaration;
-            device.Vertices[0].SetSource(m_vertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+            device.RasterizerState = RasterizerState.CullNone;
+            device.SetVertexBuffer(m_vertexBuffer);
             device.Indices = m_indexBuffer;
 
 
             GameSettings.RenderEffect.Texture = m_texture;
-            GameSettings.RenderEffect.CommitChanges();
 
-            GameSettings.RenderEffect.Begin();
-            foreach (EffectTechnique renderTechnique in GameSettings.RenderEffect.Techniques)
+            foreach (EffectPass renderPass in GameSettings.RenderEffect.CurrentTechnique.Passes)
             {
-                foreach (EffectPass renderPass in renderTechnique.Passes)
+                renderPass.Apply();
+                for (int i = 0; i < m_rows - 1; i++)
                 {
-                    renderPass.Begin();
-                    for (int i = 0; i < m_rows - 1; i++)
-                    {
-                        GameSettings.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleStrip,
-                            m_columns * i, 0, m_columns * 2, 0, ((int)m_columns - 1) * 2);
-                    }
-                    renderPass.End();
+                    GameSettings.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleStrip,
+                        m_columns * i, 0, ((int)m_columns - 1) * 2);
                 }
             }
-            GameSettings.RenderEffect.End();
 
-            device.Vertices[0].SetSource(null, 0, 0);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            device.SetVertexBuffer(null);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
         }
     }
 }

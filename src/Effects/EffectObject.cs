@@ -30,9 +30,9 @@ namespace Piratfisk.Effects
         public sealed override void Draw(ref SpriteBatch spriteBatch)
         {
             spriteBatch.End();
-            GameSettings.GraphicsDevice.VertexDeclaration = PiratefishGame.BasicVertexDeclaration;
+            GameSettings.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             Draw();
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
         }
     }
 }

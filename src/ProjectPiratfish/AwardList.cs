@@ -126,12 +126,7 @@ namespace Piratfisk
 
         private static RenderTarget2D CreateRenderTarget(GraphicsDevice device, int numberLevels, int width, int height, SurfaceFormat surface)
         {
-            if (!GraphicsAdapter.DefaultAdapter.CheckDeviceFormat(DeviceType.Hardware, GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Format, TextureUsage.None, QueryUsages.None, ResourceType.RenderTarget, surface))
-            {
-                surface = device.DisplayMode.Format;
-            }
-
-            return new RenderTarget2D(device, width, height, numberLevels, surface, device.PresentationParameters.MultiSampleType, device.PresentationParameters.MultiSampleQuality);
+            return new RenderTarget2D(device, width, height, numberLevels > 1, surface, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
         }
 
         private void OnGraphicsDeviceReset(object sender, EventArgs e)
@@ -215,9 +210,9 @@ namespace Piratfisk
                 m_regenerateImages = false;
 
                 // == Generate award list ==
-                GameSettings.GraphicsDevice.SetRenderTarget(0, m_aquiredAwards);
-                GameSettings.GraphicsDevice.Clear(Color.TransparentWhite);
-                PiratefishGame.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                GameSettings.GraphicsDevice.SetRenderTarget(m_aquiredAwards);
+                GameSettings.GraphicsDevice.Clear(new Color(255, 255, 255, 0));
+                PiratefishGame.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 for (int i = 0; i < m_awardList.Count; i++)
                 {
                     m_awards.CurrentFrame = m_awardList[i];
@@ -226,7 +221,7 @@ namespace Piratfisk
                 PiratefishGame.SpriteBatch.End();
 
                 // == Restore the render target ==
-                GameSettings.GraphicsDevice.SetRenderTarget(0, null);
+                GameSettings.GraphicsDevice.SetRenderTarget(null);
             }
         }
 
@@ -258,7 +253,7 @@ namespace Piratfisk
             if (m_currentState == State.ShowStats)
             {
                 // == Draw the aquired awards ==
-                spriteBatch.Draw(m_aquiredAwards.GetTexture(), m_position + c_scrollAreaOffset + Vector2.One, m_awardRectangle, Color.White);
+                spriteBatch.Draw(m_aquiredAwards, m_position + c_scrollAreaOffset + Vector2.One, m_awardRectangle, Color.White);
 
                 // == Show scroll area image ==
                 m_scrollArea.Position = m_position + c_scrollAreaOffset;

@@ -268,7 +268,7 @@ namespace Piratfisk
              // has it reached max range?
             if (m_distanceTraveled >= m_range)
             {
-                if (m_collisionObject.CollidesWithNeighbor((uint)CollisionObject.CollisionGroup.LAND))
+                if (m_collisionObject.CollidesWithNeighbor((uint)CollisionObject.CollisionGroup.SOLID))
                 {
                     MakeGroundPoff();
                     RemoveMe();

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Piratfisk.Birds
 {
-    class Bird : GameObject
+    partial class Bird : GameObject
     {
         protected static Random m_random = new Random();
 

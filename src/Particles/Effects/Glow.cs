@@ -43,7 +43,7 @@ namespace Piratfisk.Effects
 
             mTimeParameter = m_renderEffect.Parameters["Time"];
 
-            mVertexBuffer = new VertexBuffer(renderEffect.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * 4, BufferUsage.WriteOnly);
+            mVertexBuffer = new VertexBuffer(renderEffect.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, 4, BufferUsage.WriteOnly);
             UpdateVertexBuffer();
         }
 
@@ -71,26 +71,17 @@ namespace Piratfisk.Effects
         {
             UpdateVertexBuffer();
 
-            m_renderEffect.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_renderEffect.GraphicsDevice, VertexPositionColorTexture.VertexElements);
-            m_renderEffect.GraphicsDevice.Vertices[0].SetSource(mVertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+            m_renderEffect.GraphicsDevice.SetVertexBuffer(mVertexBuffer);
 
             mTimeParameter.SetValue(mTime);
 
-            m_renderEffect.Begin();
-
-            foreach (EffectTechnique technique in m_renderEffect.Techniques)
+            foreach (EffectPass pass in m_renderEffect.CurrentTechnique.Passes)
             {
-                foreach (EffectPass pass in technique.Passes)
-                {
-                    pass.Begin();
-                    m_renderEffect.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
-                    pass.End();
-                }
+                pass.Apply();
+                m_renderEffect.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
             }
 
-            m_renderEffect.End();
-
-            m_renderEffect.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+            m_renderEffect.GraphicsDevice.SetVertexBuffer(null);
         }
     }
 }

@@ -157,7 +157,7 @@ namespace Piratfisk
                 ParticleFactory.Instance().Initialize(Content, GraphicsDevice);
                 AwardList.LoadAnimations(Content);
 
-                GameSettings.RenderEffect = new BasicEffect(GraphicsDevice, null);
+                GameSettings.RenderEffect = new BasicEffect(GraphicsDevice);
                 GameSettings.ContentManager = Content;
                 GameSettings.GraphicsDevice = GraphicsDevice;
 
@@ -171,12 +171,12 @@ namespace Piratfisk
 
                 GameSettings.RenderEffect.VertexColorEnabled = true;
                 GameSettings.RenderEffect.TextureEnabled = true;
-                GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
+                GraphicsDevice.RasterizerState = RasterizerState.CullClockwise;
 
                 GameSettings.RenderEffect.Projection = Matrix.CreateOrthographicOffCenter(0, 1280, 0, 720, -1, 1);
 
                 OnGraphicsDeviceReset(null, null);
-                m_spriteBatch.GraphicsDevice.DeviceReset += new EventHandler(OnGraphicsDeviceReset);
+                m_spriteBatch.GraphicsDevice.DeviceReset += OnGraphicsDeviceReset;
 
                 FloatingText.PreCache();
 
@@ -193,7 +193,7 @@ namespace Piratfisk
         {
             try
             {
-                m_vertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionColorTexture.VertexElements);
+                m_vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
              }
             catch (Exception ex)
             {
@@ -324,9 +324,8 @@ namespace Piratfisk
 
                 //Draw Ze currentstate
                 m_spriteBatch.Begin(
-                    SpriteBlendMode.AlphaBlend,
                     SpriteSortMode.Deferred,
-                    SaveStateMode.None);
+                    BlendState.NonPremultiplied);
 
                 CurrentState.Draw(ref m_spriteBatch);
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Piratfisk.DefenceCannons;
 using Piratfisk.Birds;
 using Piratfisk.Effects;
-using Piratfisk.IslandStrategies;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

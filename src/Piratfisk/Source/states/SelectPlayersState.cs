@@ -195,7 +195,7 @@ namespace Piratfisk
             flagEffect.Parameters["Translation"].SetValue(worldTranslation);
             flagEffect.Parameters["View"].SetValue(viewMatrix);
             flagEffect.Parameters["Projection"].SetValue(projectionMatrix);
-            flagEffect.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            flagEffect.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             
 
             for (int i = 0; i < countryNodes.Count; i++)

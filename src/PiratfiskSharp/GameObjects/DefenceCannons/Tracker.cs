@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Media;
 
 namespace Piratfisk.DefenceCannons
 {
-    abstract class Tracker : GameObject
+    abstract partial class Tracker : GameObject
     {
         private int m_skippUpdates;
         private Ship m_target;

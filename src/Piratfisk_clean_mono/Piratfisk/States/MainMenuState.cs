@@ -22,7 +22,7 @@ namespace Piratfisk
         public MainMenuState(GraphicsDevice graphicsDevice, ContentManager contentManager)
             : base(graphicsDevice, contentManager)
         {
-            m_markerObject = new ImageObject(null, Vector2.Zero);
+            m_markerObject = new ImageObject((Texture2D)null, Vector2.Zero);
         }
 
         public override void Enter()
@@ -93,7 +93,7 @@ namespace Piratfisk
             Piratfisk.Effects.Glow glowEffect0 = new Piratfisk.Effects.Glow(glowEffect, glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.015f, 0.45f);
             AddObject(glowEffect0);
 
-            glowEffect0 = new Piratfisk.Effects.Glow(glowEffect.Clone(glowEffect.GraphicsDevice), glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.065f, 1.55f);
+            glowEffect0 = new Piratfisk.Effects.Glow(glowEffect.Clone(), glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.065f, 1.55f);
             AddObject(glowEffect0);
 
             m_fireParticle = ParticleFactory.Instance().CreateParticleSystem("MenuFire");

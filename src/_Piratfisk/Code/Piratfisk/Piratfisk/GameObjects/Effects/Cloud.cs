@@ -24,7 +24,7 @@ namespace Piratfisk.Effects
             vertices[2] = new VertexPositionColorTexture(new Vector3(1280.0f, 0.0f, 0.0f), Color.White, new Vector2(1.0f, 0.0f));
             vertices[3] = new VertexPositionColorTexture(new Vector3(1280.0f, 720.0f, 0.0f), Color.White, new Vector2(1.0f, 1.0f));
 
-            m_vertexBuffer = new VertexBuffer(renderEffect.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * vertices.Length, BufferUsage.WriteOnly);
+            m_vertexBuffer = new VertexBuffer(renderEffect.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, vertices.Length, BufferUsage.WriteOnly);
             m_vertexBuffer.SetData<VertexPositionColorTexture>(vertices);
             m_renderEffect.Parameters["Speed"].SetValue(-0.06f);
             m_renderEffect.Parameters["CloudShade"].SetValue(m_texture);
@@ -37,25 +37,15 @@ namespace Piratfisk.Effects
 
         protected override void Draw()
         {
-            m_renderEffect.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_renderEffect.GraphicsDevice, VertexPositionColorTexture.VertexElements);
-
             m_renderEffect.Parameters["Time"].SetValue(m_time);
             
-            m_renderEffect.GraphicsDevice.Vertices[0].SetSource(m_vertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+            m_renderEffect.GraphicsDevice.SetVertexBuffer(m_vertexBuffer);
 
-            m_renderEffect.Begin();
-
-            foreach (EffectTechnique technique in m_renderEffect.Techniques)
+            foreach (EffectPass pass in m_renderEffect.CurrentTechnique.Passes)
             {
-                foreach (EffectPass pass in technique.Passes)
-                {
-                    pass.Begin();
-                    m_renderEffect.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
-                    pass.End();
-                }
+                pass.Apply();
+                m_renderEffect.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
             }
-            
-            m_renderEffect.End();
         }
     }
 }
