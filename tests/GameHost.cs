@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -18,12 +19,32 @@ namespace Piratfisk.Tests
     static class GameHost
     {
         private static bool s_inGameProcess;
+        private static readonly Dictionary<string, int> s_plays = new Dictionary<string, int>();
+        private static int s_playToRun;
+        private static bool s_played;
 
-        public static void Play(object test, int pads, string script, Action check, [CallerMemberName] string method = null)
+        /// <summary>Skips the splash screens to the main menu.</summary>
+        public const string ToMainMenu = "1 A\nwait 0.7\n1 A\nwait 0.7\n";
+
+        /// <summary>
+        /// Plays the script on the pads, then runs check in the game's update and ends the game; with
+        /// gameEnds, the game must end by itself first and check runs after it. everyFrame runs in
+        /// every update of the game.
+        /// </summary>
+        public static void Play(object test, int pads, string script, Action check, bool gameEnds = false, Action everyFrame = null,
+            [CallerMemberName] string method = null)
         {
+            int play;
+            s_plays.TryGetValue(method, out play);
+            s_plays[method] = play + 1;
             if (s_inGameProcess)
             {
-                RunGame(pads, script, check);
+                // one game a process: the test's other Play calls have processes of their own
+                if (play == s_playToRun)
+                {
+                    RunGame(pads, script, check, gameEnds, everyFrame);
+                    s_played = true;
+                }
                 return;
             }
             ProcessStartInfo start = new ProcessStartInfo("dotnet");
@@ -31,6 +52,7 @@ namespace Piratfisk.Tests
             start.ArgumentList.Add(Assembly.GetExecutingAssembly().Location);
             start.ArgumentList.Add(test.GetType().FullName);
             start.ArgumentList.Add(method);
+            start.ArgumentList.Add(play.ToString());
             start.WorkingDirectory = AppContext.BaseDirectory;
             start.RedirectStandardOutput = true;
             start.RedirectStandardError = true;
@@ -48,13 +70,15 @@ namespace Piratfisk.Tests
             }
         }
 
-        private static void RunGame(int pads, string script, Action check)
+        private static void RunGame(int pads, string script, Action check, bool gameEnds, Action everyFrame)
         {
+            Checker checker;
             using (PiratefishGame game = new PiratefishGame())
             {
                 PadScript padScript = new PadScript(game, pads, new StringReader(script));
                 game.Components.Add(padScript);
-                game.Components.Add(new Checker(game, padScript, check));
+                checker = new Checker(game, padScript, gameEnds ? null : check, everyFrame);
+                game.Components.Add(checker);
                 FieldInfo exceptionShown = typeof(PiratefishGame).GetField("m_exception", BindingFlags.NonPublic | BindingFlags.Instance);
                 Thread watch = new Thread(() =>
                 {
@@ -67,6 +91,9 @@ namespace Piratfisk.Tests
                 watch.Start();
                 game.Run();
             }
+            Assert.True(gameEnds == !checker.Checked, gameEnds ? "The game did not end by itself." : "The game ended before the script was played.");
+            if (gameEnds)
+                check();
         }
 
         /// <summary>Once the script has been played, runs the check and ends the game.</summary>
@@ -74,18 +101,25 @@ namespace Piratfisk.Tests
         {
             private readonly PadScript m_script;
             private readonly Action m_check;
+            private readonly Action m_everyFrame;
 
-            public Checker(Game game, PadScript script, Action check)
+            public bool Checked { get; private set; }
+
+            public Checker(Game game, PadScript script, Action check, Action everyFrame)
                 : base(game)
             {
                 m_script = script;
                 m_check = check;
+                m_everyFrame = everyFrame;
             }
 
             public override void Update(GameTime gameTime)
             {
-                if (!m_script.Finished)
+                if (m_everyFrame != null)
+                    m_everyFrame();
+                if (!m_script.Finished || m_check == null)
                     return;
+                Checked = true;
                 try
                 {
                     m_check();
@@ -99,13 +133,28 @@ namespace Piratfisk.Tests
             }
         }
 
+        /// <summary>A private field of one of the game's objects.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         /// <summary>The game process: runs one test method, whose Play call then runs the game here.</summary>
         public static int Main(string[] args)
         {
             s_inGameProcess = true;
+            s_playToRun = int.Parse(args[2]);
             Type type = Type.GetType(args[0]);
-            type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
-            return 0;
+            try
+            {
+                type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
+            }
+            catch (TargetInvocationException ex)
+            {
+                Console.Error.WriteLine(ex.InnerException);
+                return 1;
+            }
+            return s_played ? 0 : 3;
         }
     }
 }
