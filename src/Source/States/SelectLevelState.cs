@@ -91,7 +91,7 @@ namespace Piratfisk
                         ++m_players;
                     }
                 }
-                m_folder = "Levels\\" + m_players.ToString() + " Players\\";
+                m_folder = "Levels" + Path.DirectorySeparatorChar + m_players.ToString() + " Players" + Path.DirectorySeparatorChar;
 
                 GetLevelInfo();
 
@@ -124,13 +124,14 @@ namespace Piratfisk
                 }
             }
 
-            m_folder = "Levels\\" + m_players.ToString() + " Players\\";
+            m_folder = "Levels" + Path.DirectorySeparatorChar + m_players.ToString() + " Players" + Path.DirectorySeparatorChar;
             DirectoryInfo info = new DirectoryInfo(m_folder);
             foreach (FileInfo file in info.GetFiles("*.xml"))
             {
                 string filename = file.Name;
                 m_levelFileList.Add(filename);
             }
+            m_levelFileList.Sort(StringComparer.OrdinalIgnoreCase); // in name order, as Windows lists them
 
             for (int i = 0; i < m_levelFileList.Count; ++i)
             {
