@@ -16,7 +16,7 @@ using Microsoft.Xna.Framework;
 
 namespace Piratfisk.Pads
 {
-    public class PadScript : GameComponent
+    public class PadScript : DrawableGameComponent
     {
         const string Sdl = "libSDL2-2.0.so.0";
         [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
@@ -39,6 +39,9 @@ namespace Piratfisk.Pads
         private bool m_endOfInput;
         private Action m_release;
         private float m_holdLeft, m_waitLeft;
+        // SDL hands pad changes to the game once a frame, and a slow frame runs several updates:
+        // a change stays at least until the next frame has been drawn
+        private int m_frame, m_changedFrame;
 
         /// <summary>True once every line has been played.</summary>
         public bool Finished { get; private set; }
@@ -82,17 +85,16 @@ namespace Piratfisk.Pads
             if (m_release != null)
             {
                 m_holdLeft -= deltaTime;
-                if (m_holdLeft > 0)
+                if (m_holdLeft > 0 || m_frame <= m_changedFrame)
                     return;
                 m_release();
                 m_release = null;
+                m_changedFrame = m_frame;
                 m_waitLeft = ReleaseTime;
             }
-            if (m_waitLeft > 0)
-            {
-                m_waitLeft -= deltaTime;
+            m_waitLeft -= deltaTime;
+            if (m_waitLeft > 0 || m_frame <= m_changedFrame)
                 return;
-            }
             string line;
             while (m_lines.TryDequeue(out line))
             {
@@ -102,11 +104,17 @@ namespace Piratfisk.Pads
             Finished = m_endOfInput && m_lines.IsEmpty;
         }
 
+        public override void Draw(GameTime gameTime)
+        {
+            m_frame++;
+        }
+
         // Starts one line; false when it took no time.
         private bool Play(string[] words)
         {
             if (words.Length == 0)
                 return false;
+            m_changedFrame = m_frame;
             if (words[0] == "wait")
             {
                 m_waitLeft = Number(words[1]);
