@@ -139,6 +139,12 @@ namespace Piratfisk.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
+        /// <summary>A private static field of one of the game's classes.</summary>
+        public static T StaticField<T>(Type owner, string name)
+        {
+            return (T)owner.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
         /// <summary>The game process: runs one test method, whose Play call then runs the game here.</summary>
         public static int Main(string[] args)
         {

@@ -82,6 +82,7 @@ namespace Piratfisk
 		// General
 		private int m_playerID;
 		private IslandStrategy m_currentZone;
+		private int m_zoneCircles; // trigger circles of the current island that the ship is inside
 
 		private Random m_random = new Random();
 		private StatusBar m_statusBar = new StatusBar();
@@ -818,7 +819,10 @@ namespace Piratfisk
 		public void OnTriggeredArea(IslandTrigger trigger, CollisionObject collisionObject, IslandStrategy strategy)
 		{
 			if(m_collidableArea.Position == collisionObject.Position)
+			{
 				m_currentZone = strategy;
+				m_zoneCircles++;
+			}
 		}
 
 		/// <summary>
@@ -829,7 +833,7 @@ namespace Piratfisk
 		/// <param name="strategy">Island that the player is stealing in</param>
 		public void OffTriggeredArea(IslandTrigger trigger, CollisionObject collisionObject, IslandStrategy strategy)
 		{
-			if(m_collidableArea.Position == collisionObject.Position)
+			if(m_collidableArea.Position == collisionObject.Position && --m_zoneCircles == 0)
 				m_currentZone = strategy;
 		}
 

@@ -40,6 +40,7 @@ namespace Piratfisk
         }
 
         private bool[] m_activePlayers;
+        private string[] m_playerCountries;
 
         public GameState(GraphicsDevice graphicsDevice, ContentManager contentManager)
             : base(graphicsDevice, contentManager)
@@ -65,6 +66,7 @@ namespace Piratfisk
 
             int connectedPlayers = 0;
             m_activePlayers = new bool[GameSettings.ActivePlayers.Length];
+            m_playerCountries = (string[])GameSettings.PlayerCountries.Clone();
 
             for (int i = 0; i < GameSettings.ActivePlayers.Length; i++)
             {
@@ -142,6 +144,7 @@ namespace Piratfisk
         public override void OnPop()
         {
             GameSettings.ActivePlayers = m_activePlayers;
+            GameSettings.PlayerCountries = m_playerCountries;
         }
 
         public override void LoadContent()

@@ -124,7 +124,7 @@ namespace Piratfisk
             m_winnerFlag.YAmplitude *= 6.0f;
             m_winnerFlag.Speed *= 0.25f;
             m_playedId = sortedPlayers[0].Ship.PlayerID;
-            m_winningPlayer = ContentManager.Load<Texture2D>("textures\\Player\\Player" + sortedPlayers[0].Ship.PlayerID.ToString() + "_marker");
+            m_winningPlayer = ContentManager.Load<Texture2D>("Textures\\Player\\Player" + (sortedPlayers[0].Ship.GamePadID + 1).ToString() + "_marker");
             m_winningPlayerPosition = new Vector2(518f, 200f);
             base.Enter();
 
@@ -220,7 +220,8 @@ namespace Piratfisk
         #region Input
         void Input(object sender, InputEventArgs e)
         {
-            if (GameSettings.ActivePlayers[e.State.GamepadID])
+            // ActivePlayers and Ships are by player here: find the ship on this pad
+            if (Array.Exists(GameSettings.Ships, ship => ship != null && GameSettings.ActivePlayers[ship.PlayerID - 1] && ship.GamePadID == e.State.GamepadID))
             {
                 switch (e.ButtonInfo.Button)
                 {
