@@ -114,8 +114,8 @@ namespace Piratfisk.Tests
             }, everyFrame: WhenPlaying(() =>
             {
                 // both face along the x axis from their spawns: the broadsides go up and down
-                Ship(1).Position = new Vector2(640, 560);
-                Ship(2).Position = new Vector2(640, 680);
+                Ship(1).Position = new Vector2(300, 420); // out of the defence cannons' reach
+                Ship(2).Position = new Vector2(300, 540);
             }));
         }
 

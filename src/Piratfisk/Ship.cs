@@ -982,7 +982,6 @@ namespace Piratfisk
 
 			// Cancel powerups
 			m_poweredUp = false;
-			m_speedCountRef = 0;
 			m_speedMultiplier = 1f;
 			m_spedUp = false;
 

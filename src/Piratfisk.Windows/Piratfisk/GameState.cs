@@ -79,6 +79,7 @@ namespace Piratfisk
             }          
 
             GameStats.ResetStats();
+            Array.Clear(GameSettings.Ships, 0, GameSettings.Ships.Length);
             Ship[] ships = new Ship[connectedPlayers];
 
             for (int player = 0, controllerID = 0; player < connectedPlayers; controllerID++)

@@ -44,6 +44,8 @@ namespace Piratfisk.States
             m_gameState = gameState;
             // Initiates the state
             SetState(GameStateStates.Starting);
+            // The ships don't exist yet: Enter registers the disconnect events on them
+            UnregisterDisconnectEvent();
 
             m_pausingPlayer = -1;
             m_stack = new Stack<IGameState>();

@@ -774,8 +774,8 @@ namespace Piratfisk
                         maxSpeed,
                         radius,
                         angleSpeed,
-                        s_seagullFlapAnimation,
-                        s_seagullIdleAnimation,
+                        new Animation(s_seagullFlapAnimation),
+                        new Animation(s_seagullIdleAnimation),
                         s_seagullMinFlapDelay,
                         s_seagullMaxFlapDelay);
                 bird.DrawOrder = layer;
@@ -790,8 +790,8 @@ namespace Piratfisk
                         maxSpeed,
                         radius,
                         angleSpeed,
-                        s_batFlapAnimation,
-                        s_batFlapAnimation,
+                        new Animation(s_batFlapAnimation),
+                        new Animation(s_batFlapAnimation),
                         5000.0f,
                         5001.0f);
                 bird.DrawOrder = layer;
@@ -821,8 +821,8 @@ namespace Piratfisk
                     maxSpeed,
                     radius,
                     angleSpeed,
-                    s_leaderFlapAnimation,
-                    s_leaderIdleAnimation,
+                    new Animation(s_leaderFlapAnimation),
+                    new Animation(s_leaderIdleAnimation),
                     s_leaderMinFlapDelay,
                     s_leaderMaxFlapDelay);
                 bird.DrawOrder = layer;
