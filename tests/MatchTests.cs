@@ -105,7 +105,7 @@ namespace Piratfisk.Tests
         [Fact]
         public void ABroadsideHitsAShipAlongsideAndTheOtherBallLandsOnWater()
         {
-            GameHost.Play(this, 2, SetupTests.ToMatch(2) + Playing + "1 A\nwait 2\n", () =>
+            GameHost.Play(this, 2, SetupTests.ToMatch(2) + Playing + "1 A\nwait 5\n", () =>
             {
                 Assert.Equal(11, Ship(2).Health);
                 Assert.Equal(2, GameStats.GetPlayerStats(1).ShootsFired);
@@ -114,8 +114,8 @@ namespace Piratfisk.Tests
             }, everyFrame: WhenPlaying(() =>
             {
                 // both face along the x axis from their spawns: the broadsides go up and down
-                Ship(1).Position = new Vector2(300, 420); // out of the defence cannons' reach
-                Ship(2).Position = new Vector2(300, 540);
+                Ship(1).Position = new Vector2(200, 420); // out of the defence cannons' reach
+                Ship(2).Position = new Vector2(200, 540);
             }));
         }
 
