@@ -118,6 +118,7 @@ namespace Piratfisk.DefenceCannons
             if (m_arc >= MathHelper.TwoPi)
             {
                 m_360arc = true;
+                m_maxAngle = MathHelper.TwoPi; // the angle wraps in 0..2pi: the tracker aims within it
             }
             else
             {
