@@ -30,6 +30,17 @@ namespace Piratfisk.Tests
             };
         }
 
+        /// <summary>Runs action in every update of the playing match, with that update's number from 1.</summary>
+        internal static Action EveryPlayingFrame(Action<int> action)
+        {
+            int frames = 0;
+            return () =>
+            {
+                if (MatchState() is GameStatePlaying)
+                    action(++frames);
+            };
+        }
+
         internal static List<GameObject> Objects()
         {
             return GameHost.Field<List<GameObject>>(SetupTests.Match(), "m_objects");
@@ -86,20 +97,15 @@ namespace Piratfisk.Tests
         {
             // from above the gold island (centre 640, 360; solid radius 50), straight down at it
             float closest = float.MaxValue;
-            bool playing = false;
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + Playing + "1 stick 0 -1 3\n", () =>
             {
                 Assert.InRange(closest, 50, 80);
-            }, everyFrame: () =>
+            }, everyFrame: EveryPlayingFrame(frame =>
             {
-                if (!playing && MatchState() is GameStatePlaying)
-                {
-                    playing = true;
+                if (frame == 1)
                     Ship(1).Position = new Vector2(640, 160);
-                }
-                if (playing)
-                    closest = Math.Min(closest, Vector2.Distance(Ship(1).Position, new Vector2(640, 360)));
-            });
+                closest = Math.Min(closest, Vector2.Distance(Ship(1).Position, new Vector2(640, 360)));
+            }));
         }
 
         [Fact]

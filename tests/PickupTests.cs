@@ -67,65 +67,57 @@ namespace Piratfisk.Tests
         {
             float speedDuring = 0, speedAfter = 0;
             bool poweredDuring = false, poweredAfter = true;
-            int frames = 0;
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 20\n", () =>
             {
                 Assert.Equal(1.5f, speedDuring);
                 Assert.True(poweredDuring);
                 Assert.Equal(1f, speedAfter);
                 Assert.False(poweredAfter);
-            }, everyFrame: () =>
+            }, everyFrame: EveryPlayingFrame(frame =>
             {
-                if (!(MatchState() is States.GameStatePlaying))
-                    return;
-                frames++;
-                if (frames == 1)
+                if (frame == 1)
                 {
                     Ship(1).Position = new Vector2(300, 420);
                     Drop(new Speed(Ship(1).Position, 15, 1.5f));
                     Drop(new Power(Ship(1).Position, 15, 2500f));
                 }
-                if (frames == 45 * 5) // 5 s
+                if (frame == 45 * 5) // 5 s
                 {
                     speedDuring = GameHost.Field<float>(Ship(1), "m_speedMultiplier");
                     poweredDuring = GameHost.Field<bool>(Ship(1), "m_poweredUp");
                 }
-                if (frames == 45 * 16) // speed lasts 10 s, power 15 s
+                if (frame == 45 * 16) // speed lasts 10 s, power 15 s
                 {
                     speedAfter = GameHost.Field<float>(Ship(1), "m_speedMultiplier");
                     poweredAfter = GameHost.Field<bool>(Ship(1), "m_poweredUp");
                 }
-            });
+            }));
         }
 
         [Fact]
         public void ASpeedUpStillEndsAfterTheShipSankWhileSpedUp()
         {
             float speedAfterFirst = 0;
-            int frames = 0;
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 14\n", () =>
             {
                 Assert.Equal(1.5f, speedAfterFirst); // the second still runs when the first ends
                 Assert.Equal(1f, GameHost.Field<float>(Ship(1), "m_speedMultiplier"));
                 Assert.Equal(0, GameHost.Field<int>(Ship(1), "m_speedCountRef"));
-            }, everyFrame: () =>
+            }, everyFrame: EveryPlayingFrame(frame =>
             {
-                if (!(MatchState() is States.GameStatePlaying))
-                    return;
-                frames++;
-                if (frames == 1)
+                if (frame == 1)
                 {
                     Ship(1).Position = new Vector2(300, 420);
                     Drop(new Speed(Ship(1).Position, 15, 1.5f));
                 }
-                if (frames == 10)
+                if (frame == 10)
                     for (int i = 0; i < 12; i++)
                         Ship(1).Damage(null);
-                if (frames == 90) // respawned: sail over a second one
+                if (frame == 90) // respawned: sail over a second one
                     Drop(new Speed(Ship(1).Position, 15, 1.5f));
-                if (frames == 45 * 10 + 30)
+                if (frame == 45 * 10 + 30)
                     speedAfterFirst = GameHost.Field<float>(Ship(1), "m_speedMultiplier");
-            });
+            }));
         }
     }
 }

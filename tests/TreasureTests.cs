@@ -77,20 +77,16 @@ namespace Piratfisk.Tests
         public void LeavingOneCircleOfAnIslandKeepsTheShipInItsOtherCircle()
         {
             // the deposit has a ring of 110 round 640, 360 and one of 60 round 640, 450
-            int frames = 0;
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 5\n1 LT\n1 RT\nwait 0.5\n", () =>
             {
                 Assert.Equal(10, Ship(1).Treasure.Value);
-            }, everyFrame: () =>
+            }, everyFrame: EveryPlayingFrame(frame =>
             {
-                if (!(MatchState() is States.GameStatePlaying))
-                    return;
-                frames++;
-                if (frames == 1)
+                if (frame == 1)
                     Ship(1).Position = new Vector2(640, 470); // in both
-                if (frames == 20)
+                if (frame == 20)
                     Ship(1).Position = new Vector2(640, 500); // out of the first, in the second
-            });
+            }));
         }
     }
 }
