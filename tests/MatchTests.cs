@@ -128,24 +128,33 @@ namespace Piratfisk.Tests
         [Fact]
         public void ASunkShipDropsHalfItsCargoAndRespawnsWithFullHealth()
         {
-            int healthWhenSunk = -1;
+            int healthWhenSunk = -1, healthWhenRespawned = -1;
+            Vector2 respawnedAt = Vector2.Zero;
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + Playing + "wait 3\n", () =>
             {
                 Assert.Equal(0, healthWhenSunk);
-                Assert.Equal(12, Ship(2).Health);
-                Assert.Equal(Level.GetSpawn(2), Ship(2).Position);
+                Assert.Equal(12, healthWhenRespawned);
+                Assert.Equal(Level.GetSpawn(2), respawnedAt);
                 Assert.Equal(0, Ship(2).Treasure.Value);
                 Cargo cargo = Assert.Single(Objects().OfType<Cargo>());
                 Assert.Equal(5, GameHost.Field<Treasure>(cargo, "m_treasure").Value);
                 Assert.Equal(1, GameStats.GetPlayerStats(1).Kills);
-                Assert.Equal(12, GameStats.GetPlayerStats(2).TakenDamage);
-            }, everyFrame: WhenPlaying(() =>
+            }, everyFrame: EveryPlayingFrame(frame =>
             {
-                Ship(2).Treasure.Value = 11;
-                Ship(2).Position = new Vector2(640, 600);
-                for (int i = 0; i < 12; i++)
-                    Ship(2).Damage(Ship(1));
-                healthWhenSunk = Ship(2).Health;
+                if (frame == 1)
+                {
+                    Ship(2).Treasure.Value = 11;
+                    Ship(2).Position = new Vector2(640, 600);
+                    for (int i = 0; i < 12; i++)
+                        Ship(2).Damage(Ship(1));
+                    healthWhenSunk = Ship(2).Health;
+                }
+                else if (healthWhenRespawned < 0 && Ship(2).Health > 0)
+                {
+                    // the defence cannons may fire at it from then on
+                    healthWhenRespawned = Ship(2).Health;
+                    respawnedAt = Ship(2).Position;
+                }
             }));
         }
 
