@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Piratfisk.Pads;
 using Xunit;
@@ -58,15 +59,12 @@ namespace Piratfisk.Tests
             start.RedirectStandardError = true;
             using (Process process = Process.Start(start))
             {
-                string output = "";
-                Thread errors = new Thread(() => output += process.StandardError.ReadToEnd());
-                errors.Start();
-                output = process.StandardOutput.ReadToEnd() + output;
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                Task<string> errors = process.StandardError.ReadToEndAsync();
                 bool exited = process.WaitForExit(180000);
                 if (!exited)
                     process.Kill();
-                errors.Join();
-                Assert.True(exited && process.ExitCode == 0, "The game run failed:\n" + output);
+                Assert.True(exited && process.ExitCode == 0, "The game run failed:\n" + output.Result + errors.Result);
             }
         }
 
