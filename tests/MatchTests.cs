@@ -51,6 +51,13 @@ namespace Piratfisk.Tests
             return GameSettings.Ships[player - 1];
         }
 
+        /// <summary>A point in the player's harbour ring (radius 90), 75 from its centre towards the middle of the bay.</summary>
+        internal static Vector2 InHarbour(int player)
+        {
+            Vector2 centre = GameSettings.PlayerHarbors[player - 1].Position;
+            return centre + new Vector2(centre.X < 640 ? 75 : -75, 0);
+        }
+
         private const string Playing = "wait 4\n";
 
         [Fact]
@@ -169,7 +176,7 @@ namespace Piratfisk.Tests
             {
                 for (int i = 0; i < 3; i++)
                     Ship(1).Damage(null);
-                Ship(1).Position = new Vector2(185, 110); // harbour 1: centre 110, 110, ring 90
+                Ship(1).Position = InHarbour(1);
             }));
         }
     }

@@ -125,5 +125,27 @@ namespace Piratfisk.Tests
                 Assert.Null(GameSettings.PlayerHarbors[2]);
             });
         }
+
+        [Fact]
+        public void EachShipStartsNearestItsOwnHarbourWhereverTheShuffleSendsIt()
+        {
+            // a shuffle of the spawns alone gives the wrong harbour in half the loads: load 25 times
+            GameHost.Play(this, 2, ToMatch(2), () =>
+            {
+                Ship[] ships = { MatchTests.Ship(1), MatchTests.Ship(2) };
+                for (int load = 0; load < 25; load++)
+                {
+                    if (load > 0)
+                        LevelBuilderV3.CreateLevel(GameSettings.NextLevel, ref ships);
+                    for (int player = 1; player <= 2; player++)
+                    {
+                        Vector2 spawn = Level.GetSpawn(player);
+                        float own = Vector2.Distance(spawn, GameSettings.PlayerHarbors[player - 1].Position);
+                        float other = Vector2.Distance(spawn, GameSettings.PlayerHarbors[2 - player].Position);
+                        Assert.True(own < other, "Player " + player + " starts at " + spawn + ", nearer another harbour.");
+                    }
+                }
+            });
+        }
     }
 }

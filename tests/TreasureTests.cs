@@ -48,7 +48,7 @@ namespace Piratfisk.Tests
             }, everyFrame: WhenPlaying(() =>
             {
                 GameSettings.PlayerHarbors[1].Treasure.Value = 50;
-                Ship(1).Position = new Vector2(1095, 610); // harbour 2: centre 1170, 610, ring 90
+                Ship(1).Position = InHarbour(2);
             }));
             // unload in the own harbour: 10 an action, then the rest
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 4\n1 LT\n1 RT\n1 LT\nwait 0.5\n", () =>
@@ -58,7 +58,7 @@ namespace Piratfisk.Tests
             }, everyFrame: WhenPlaying(() =>
             {
                 Ship(1).Treasure.Value = 25;
-                Ship(1).Position = new Vector2(185, 110);
+                Ship(1).Position = InHarbour(1);
             }));
             // a hold with room for 2 takes 2, and says it is full
             GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 4\n1 LT\nwait 0.5\n", () =>

@@ -47,18 +47,20 @@ namespace Piratfisk.Tests
                 Ship(1).Position = new Vector2(800, 330);
                 Assert.Same(Ship(2), closest.SelectTarget());
 
-                // player 1's cannon at 260, 60 (range 280) goes for the richest, never for player 1
+                // the owned cannon at 260, 60 (range 280) goes for the richest, never for its owner
                 LeaderTracker leader = TrackerAt<LeaderTracker>(260, 60);
+                int owner = GameHost.Field<DefenceCannon>(leader, "m_cannon").Owner.PlayerID;
+                int poorer = owner % 3 + 1, richer = poorer % 3 + 1;
                 Ship(1).Position = new Vector2(300, 150);
                 Ship(2).Position = new Vector2(380, 120);
                 Ship(3).Position = new Vector2(320, 250);
-                GameSettings.PlayerHarbors[0].Treasure.Value = 50;
-                GameSettings.PlayerHarbors[1].Treasure.Value = 10;
-                GameSettings.PlayerHarbors[2].Treasure.Value = 20;
-                Assert.Same(Ship(3), leader.SelectTarget());
-                GameSettings.PlayerHarbors[1].Treasure.Value = 30;
-                Assert.Same(Ship(2), leader.SelectTarget());
-                Ship(2).Position = Ship(3).Position = new Vector2(1100, 420);
+                GameSettings.PlayerHarbors[owner - 1].Treasure.Value = 50;
+                GameSettings.PlayerHarbors[poorer - 1].Treasure.Value = 10;
+                GameSettings.PlayerHarbors[richer - 1].Treasure.Value = 20;
+                Assert.Same(Ship(richer), leader.SelectTarget());
+                GameSettings.PlayerHarbors[poorer - 1].Treasure.Value = 30;
+                Assert.Same(Ship(poorer), leader.SelectTarget());
+                Ship(poorer).Position = Ship(richer).Position = new Vector2(1100, 420);
                 Assert.Null(leader.SelectTarget());
             });
         }
