@@ -38,5 +38,22 @@ namespace Piratfisk.Tests
             Assert.Equal(0, Hits(CollisionObject.CollisionGroup.SHIP, new Vector2(100, 100), CollisionObject.CollisionGroup.SHIP, new Vector2(150, 100)));
             Assert.Equal(0, Hits(CollisionObject.CollisionGroup.CARGO, new Vector2(100, 100), CollisionObject.CollisionGroup.CARGO, new Vector2(120, 100)));
         }
+
+        [Fact]
+        public void AnObjectMovingInsideOneLeafIsListedThereOnceAndOneOutsideTheTreeMovesFreely()
+        {
+            QuadTree.QuadTree tree = new QuadTree.QuadTree(new Rectangle(-10, -10, 1300, 740));
+            CollisionObject ship = new CollisionObject(new Vector2(100, 100), 20, CollisionObject.CollisionGroup.SHIP);
+            tree.AddObject(ship, new Trigger());
+            ship.Position = new Vector2(110, 100);
+            Assert.Single(ship.ActiveNodes);
+            ship.Position = new Vector2(120, 100);
+            Assert.Single(ship.ActiveNodes);
+
+            CollisionObject loose = new CollisionObject(new Vector2(100, 100), 20, CollisionObject.CollisionGroup.CANNON_BALL);
+            loose.Position = new Vector2(110, 100);
+            loose.Radius = 10;
+            Assert.Equal(new Vector2(110, 100), loose.Position);
+        }
     }
 }

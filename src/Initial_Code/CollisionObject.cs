@@ -88,7 +88,8 @@ namespace Piratfisk
 
         private void NotifyQuadTree()
         {
-            m_activeNodes[0].Parent.ObjectChanged(this);
+            if (m_activeNodes.Count > 0)
+                m_activeNodes[0].Parent.ObjectChanged(this);
         }
 
         private object mTag;

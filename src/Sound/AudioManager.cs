@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -12,6 +13,7 @@ namespace Piratfisk
         private WaveBank m_waveBank;
         private Cue m_currentMusic;
         private string m_currentMusicName;
+        private Dictionary<string, Cue> m_sounds = new Dictionary<string, Cue>(); // the last cue played by each name
         AudioCategory m_effectCategory;
         AudioCategory m_musicCategory;
 
@@ -59,7 +61,7 @@ namespace Piratfisk
                 return;
             }
 
-            if (m_currentMusicName != music)
+            if (m_currentMusicName != music || !IsMusicPlaying)
             {
                 if (m_currentMusic != null)
                 {
@@ -106,19 +108,20 @@ namespace Piratfisk
         {
             Cue cue = m_soundBank.GetCue(sound);
             cue.Play();
+            m_sounds[sound] = cue;
             return cue; //Store the cue to be able to stop the sound
         }
 
         public void PauseSound(string sound)
         {
-            Cue cue = m_soundBank.GetCue(sound);
-            if (cue.IsPlaying)
+            Cue cue;
+            if (m_sounds.TryGetValue(sound, out cue) && cue.IsPlaying)
                 cue.Pause();
         }
         public void ResumeSound(string sound)
         {
-            Cue cue = m_soundBank.GetCue(sound);
-            if (cue.IsPaused)
+            Cue cue;
+            if (m_sounds.TryGetValue(sound, out cue) && cue.IsPaused)
                 cue.Resume();
         }
 

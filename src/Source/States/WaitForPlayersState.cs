@@ -177,7 +177,7 @@ namespace Piratfisk
 
         private void InputReady(uint player)
         {
-            GameSettings.ActivePlayers[player - 1] = !GameSettings.ActivePlayers[player - 1];
+            GameSettings.ActivePlayers[player] = !GameSettings.ActivePlayers[player];
             AudioManager.Instance().PlaySound("Menu_Select");
         }
 

@@ -306,8 +306,12 @@ namespace Piratfisk.QuadTree
                 obj.ActiveNodes[i].RemoveObject(obj);
 
             if (obj.ActiveNodes.Count == 1 && obj.ActiveNodes[0].m_area.Contains(objectArea))
+            {
                 // can go one level down
-                obj.ActiveNodes[0].AddObject(data, true);
+                QuadTreeNode node = obj.ActiveNodes[0];
+                obj.ActiveNodes.Clear();
+                node.AddObject(data, true);
+            }
             else
             {
                 // reset old value
