@@ -62,20 +62,20 @@ namespace Piratfisk
 
         public void Fire(ref Vector2 pShipDirection, ref Matrix pRotation, bool useBonus)
         {
-            Vector2 pCannonBallDirection = new Vector2(-pShipDirection.Y, pShipDirection.X) * mSide; // rotate vector by 90 degrees in correct direction
+            Vector2 cannonBallDirection = new Vector2(-pShipDirection.Y, pShipDirection.X) * mSide; // rotate vector by 90 degrees in correct direction
 
-            Vector2 pCannonBallOrigin = mShip.Position + Vector2.Transform(mPosition, pRotation);
+            Vector2 cannonBallOrigin = mShip.Position + Vector2.Transform(mPosition, pRotation);
 
             CannonBall cannonBall;
             if (useBonus)
             {
                 cannonBall = new CannonBall(m_flamingBallPrototype,
-                    pCannonBallOrigin, pCannonBallDirection, this.mShip, 3, this.mFireingDistance, 100);
+                    cannonBallOrigin, cannonBallDirection, this.mShip, 3, this.mFireingDistance, 100);
             }
             else
             {
                 cannonBall = new CannonBall(m_standardBallPrototype,
-                    pCannonBallOrigin, pCannonBallDirection, this.mShip, 1, this.mFireingDistance, 100);
+                    cannonBallOrigin, cannonBallDirection, this.mShip, 1, this.mFireingDistance, 100);
             }
 
             cannonBall.DrawOrder = (int)GameInitializer.GameLayer.PROTECTED; // Cannonballs in top layer :)

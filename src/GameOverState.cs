@@ -16,7 +16,7 @@ namespace Piratfisk
         bool m_ready;
         float m_readyTimer;
         Flag m_winnerFlag;
-        int m_playedId;
+        int m_winnerId;
 
         struct PlayerInfo
         {
@@ -108,10 +108,10 @@ namespace Piratfisk
             float widthElement = 231.0f;
             float widthSpace = 30.0f;
             float width = listCount / 2.0f * widthElement + (listCount - 1.0f) * 0.5f * widthSpace;
-            int Center = GraphicsDevice.Viewport.Width / 2;
+            int center = GraphicsDevice.Viewport.Width / 2;
             for (int i = 0; i < m_awardLists.Count; i++)
             {
-                m_awardLists[i].Position = new Vector2((Center - width) + i * (widthElement + widthSpace), 300.0f);
+                m_awardLists[i].Position = new Vector2((center - width) + i * (widthElement + widthSpace), 300.0f);
             }
 
             String country = GameSettings.PlayerCountries[sortedPlayers[0].Ship.PlayerID - 1];
@@ -123,7 +123,7 @@ namespace Piratfisk
             m_winnerFlag.XAmplitude *= 10.0f;
             m_winnerFlag.YAmplitude *= 6.0f;
             m_winnerFlag.Speed *= 0.25f;
-            m_playedId = sortedPlayers[0].Ship.PlayerID;
+            m_winnerId = sortedPlayers[0].Ship.PlayerID;
             m_winningPlayer = ContentManager.Load<Texture2D>("Textures\\Player\\Player" + (sortedPlayers[0].Ship.GamePadID + 1).ToString() + "_marker");
             m_winningPlayerPosition = new Vector2(518f, 200f);
             base.Enter();

@@ -29,7 +29,7 @@ namespace Piratfisk
 
     private static int mNumPCGamepads = 0; // Number of PC-forwarded xbox360-gamepads
 
-    private GamepadType mGampepadType; // Type of gamepad
+    private GamepadType mGamepadType; // Type of gamepad
     private int mGamepadIndex; // Index corresponding to the number of the gamepad of the same type
 
     private KeyboardState m_oldKeyState; // Used to detect "click"-keyboard events
@@ -69,17 +69,17 @@ namespace Piratfisk
       
       if (pGamepadID < numXbox)
       {
-        mGampepadType = GamepadType.Xbox;
+        mGamepadType = GamepadType.Xbox;
         mGamepadIndex = pGamepadID;
       }
       else if (pGamepadID < numXbox + mNumPCGamepads)
       {
-        mGampepadType = GamepadType.PC;
+        mGamepadType = GamepadType.PC;
         mGamepadIndex = pGamepadID - numXbox;
       }
       else
       {
-        mGampepadType = GamepadType.Keyboard;
+        mGamepadType = GamepadType.Keyboard;
         mGamepadIndex = pGamepadID - numXbox - mNumPCGamepads;
       }
     }
@@ -92,7 +92,7 @@ namespace Piratfisk
     {
       get
       {
-        switch (mGampepadType)
+        switch (mGamepadType)
         {
           case GamepadType.Xbox:
             return GamePad.GetState((PlayerIndex)mGamepadIndex).IsConnected;
@@ -104,7 +104,7 @@ namespace Piratfisk
 
     public GamepadType Type
     {
-      get { return mGampepadType; }
+      get { return mGamepadType; }
     }
     #region Get Methods
 
@@ -116,7 +116,7 @@ namespace Piratfisk
     {
       ToggleType result = ToggleType.None;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -144,7 +144,7 @@ namespace Piratfisk
     {
       float result = 0f;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -163,7 +163,7 @@ namespace Piratfisk
     {
       float result = 0f;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -182,7 +182,7 @@ namespace Piratfisk
     {
       float result = 0f;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
         case GamepadType.Keyboard:
           if (GetKeyboardRight() == true)
@@ -200,7 +200,7 @@ namespace Piratfisk
     {
       float result = 0f;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
         case GamepadType.Keyboard:
           if (GetKeyboardLeft() == true)
@@ -218,7 +218,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -236,7 +236,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -254,7 +254,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
         case GamepadType.Keyboard:
           break;
@@ -271,7 +271,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -288,7 +288,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
 
         case GamepadType.Keyboard:
@@ -306,7 +306,7 @@ namespace Piratfisk
     {
       bool result = false;
 
-      switch (mGampepadType)
+      switch (mGamepadType)
       {
         case GamepadType.Keyboard:
           result = GetKeyboardStart();

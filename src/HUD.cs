@@ -62,9 +62,9 @@ namespace Piratfisk
         public override void Initialize()
         {
             // Read HUD file
-            XmlDocument HUD = new XmlDocument();
-            HUD.Load("HUD.xml");
-            XmlNode rootNode = HUD.SelectSingleNode("HUD");
+            XmlDocument document = new XmlDocument();
+            document.Load("HUD.xml");
+            XmlNode rootNode = document.SelectSingleNode("HUD");
             if (rootNode == null)
                 throw new Exception("Can't find the root node <HUD> in HUD.xml");
             XmlElement settingsNode = rootNode.SelectSingleNode("Settings") as XmlElement;

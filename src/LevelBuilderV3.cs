@@ -1005,14 +1005,14 @@ namespace Piratfisk
                 int owner = ParseInt(node.GetAttribute("owner"));
                 String tracking = node.GetAttribute("tracking");
 
-                Ship pivot;
+                Ship ownerShip;
                 if (owner >= 1 && owner <= 4)
                 {
-                    pivot = s_ships[owner - 1];
+                    ownerShip = s_ships[owner - 1];
                 }
                 else
                 {
-                    pivot = null;
+                    ownerShip = null;
                 }
                 while(facing < 0.0f)
                 {
@@ -1035,7 +1035,7 @@ namespace Piratfisk
                     cannonPrototype,
                     new Vector2(x, y),
                     facing,
-                    pivot,
+                    ownerShip,
                     cannonImage);
                 cannon.DrawOrder = layer;
 

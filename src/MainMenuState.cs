@@ -13,7 +13,7 @@ namespace Piratfisk
         private Texture2D m_background, m_textFull, m_textTrial;
         private ImageObject m_markerObject;
         private Vector2 m_textPos;
-        private int m_menuEntries, m_exp = 10;
+        private int m_menuEntries, m_angleSpeed = 10;
         private ParticleSystem m_fireParticle;
         private float m_angle;
         private int m_currentSelection;
@@ -90,11 +90,11 @@ namespace Piratfisk
 
             glowEffect.Parameters["Translation"].SetValue(transform);
             glowEffect.Parameters["Projection"].SetValue(matrix);
-            Piratfisk.Effects.Glow glowEffect0 = new Piratfisk.Effects.Glow(glowEffect, glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.015f, 0.45f);
-            AddObject(glowEffect0);
+            Piratfisk.Effects.Glow glowObject = new Piratfisk.Effects.Glow(glowEffect, glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.015f, 0.45f);
+            AddObject(glowObject);
 
-            glowEffect0 = new Piratfisk.Effects.Glow(glowEffect.Clone(), glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.065f, 1.55f);
-            AddObject(glowEffect0);
+            glowObject = new Piratfisk.Effects.Glow(glowEffect.Clone(), glow, glowMask, m_markerObject, m_markerObject.DrawOrder + 1, 0.065f, 1.55f);
+            AddObject(glowObject);
 
             m_fireParticle = ParticleFactory.Instance().CreateParticleSystem("MenuFire");
 
@@ -122,11 +122,11 @@ namespace Piratfisk
 
             m_markerObject.Position = v;
 
-            m_angle += deltaTime * m_exp;
+            m_angle += deltaTime * m_angleSpeed;
             if(m_angle > 10)
-                m_exp = -10;
+                m_angleSpeed = -10;
             else if(m_angle < -10)
-                m_exp = 10;
+                m_angleSpeed = 10;
 
             m_fireParticle.GetEmitter(0).VelocityX = new Piratfisk.RandomData(0, 0, m_angle);
             m_fireParticle.Position = m_markerObject.Position + m_fireOffset;

@@ -87,9 +87,9 @@ namespace Piratfisk
             spriteBatch.Draw(m_sprite.Texture, m_position + offset, m_sprite.Rectangle, alphaColor, m_angle, m_sprite.Origin, m_scale, SpriteEffects.None, 0.0f);
 
         }
-        public void Draw(ref SpriteBatch spriteBatch, float m_alpha)
+        public void Draw(ref SpriteBatch spriteBatch, float alpha)
         {
-            Draw(ref spriteBatch, Vector2.Zero, m_alpha);
+            Draw(ref spriteBatch, Vector2.Zero, alpha);
         }
     }
 }

@@ -449,21 +449,21 @@ namespace Piratfisk
             m_particles.RemoveAll(AlwaysTrue);
         }
 
-        public void Draw(ref Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch, float m_alpha)
+        public void Draw(ref Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch, float alpha)
         {
             if (m_relativePositions)
             {
                 Microsoft.Xna.Framework.Vector2 transformedPosition = Microsoft.Xna.Framework.Vector2.Transform(m_owner.Position, m_owner.Transformation);
                 for (int index = m_particles.Count - 1; index >= 0; index--)
                 {
-                    m_particles[index].Draw(ref spriteBatch, transformedPosition, m_alpha);
+                    m_particles[index].Draw(ref spriteBatch, transformedPosition, alpha);
                 }
             }
             else
             {
                 for (int index = m_particles.Count - 1; index >= 0; index--)
                 {
-                    m_particles[index].Draw(ref spriteBatch, m_alpha);
+                    m_particles[index].Draw(ref spriteBatch, alpha);
                 }
             }
         }

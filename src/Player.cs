@@ -26,22 +26,22 @@ namespace Piratfisk
         {
             float vertical = mController.GetUp() + mController.GetDown();
             float horizontal = mController.GetRight() + mController.GetLeft();
-			Vector2 m_input = new Vector2(horizontal, vertical);
-			float m_range;
+			Vector2 input = new Vector2(horizontal, vertical);
+			float range;
 
 			if(mController.Type == Gamepad.GamepadType.Keyboard)
 			{
-				m_range = 1.0f;
+				range = 1.0f;
 			}
 			else
 			{
-				m_range = Math.Min(m_input.Length(), 1.0f);
+				range = Math.Min(input.Length(), 1.0f);
 			}
 
-            if(m_input != Vector2.Zero) 
+            if(input != Vector2.Zero) 
 			{
-				m_input.Normalize();
-				mShip.Move(m_input, m_range);
+				input.Normalize();
+				mShip.Move(input, range);
 			}
 
             if (mController.GetAButton())

@@ -83,9 +83,9 @@ namespace Piratfisk
                     m_playerList[i].Active = false;
                     m_countryList[m_playerList[i].Selection].Flag.Visible = false;
                 }
-                foreach (var Country in m_countryList)
+                foreach (var country in m_countryList)
                 {
-                    Country.SelectedBy = SlotOccupation.None;
+                    country.SelectedBy = SlotOccupation.None;
                 }
                 
                 m_allReady = false;

@@ -37,8 +37,8 @@ namespace Piratfisk
 				GameSettings.GameOver = false;
 				GameSettings.Rematch = false;
 				GameSettings.GameTime = TimeSpan.FromSeconds( GameSettings.SetGameTime );
-				GameState m_state = new GameState( m_graphicsDevice, m_contentManager );
-				PiratefishGame.NextState( new States.GameStateController( m_state, this.GraphicsDevice, this.ContentManager ) );
+				GameState gameState = new GameState( m_graphicsDevice, m_contentManager );
+				PiratefishGame.NextState( new States.GameStateController( gameState, this.GraphicsDevice, this.ContentManager ) );
 			}
 			else if (GameSettings.GameOver)
 			{

@@ -53,7 +53,7 @@ namespace Piratfisk
 		private ParticleSystem m_fireParticle;
 		private ParticleSystem m_healParticle;
 		private ParticleSystem m_powerUpParticle;
-		private ParticleSystem m_speederederUpParticle;
+		private ParticleSystem m_speedUpParticle;
 
 		// Cannons
 		private List<Cannon> m_cannons = new List<Cannon>();
@@ -379,7 +379,7 @@ namespace Piratfisk
 			m_fireParticle = ParticleFactory.Instance().CreateParticleSystem("Fire");
 			m_healParticle = ParticleFactory.Instance().CreateParticleSystem("PickupHearts");
 			m_powerUpParticle = ParticleFactory.Instance().CreateParticleSystem("PoweredUp");
-			m_speederederUpParticle = ParticleFactory.Instance().CreateParticleSystem("SpeederederUp");
+			m_speedUpParticle = ParticleFactory.Instance().CreateParticleSystem("SpeederederUp");
 			m_spawnPoff = ParticleFactory.Instance().CreateParticleSystem("SpawnPoff");
 
 			m_lightParticles.Stop();
@@ -757,23 +757,23 @@ namespace Piratfisk
 
 			m_powerUpParticle.Update(deltaTime);
 			m_powerUpParticle.Position = m_position;
-			m_speederederUpParticle.Position = m_position;
-			m_speederederUpParticle.Update(deltaTime);
+			m_speedUpParticle.Position = m_position;
+			m_speedUpParticle.Update(deltaTime);
 			if ( m_spedUp )
 			{
 				if ( m_speed > 0 )
 				{
 					if ( m_speed_paused )
 					{
-						m_speederederUpParticle.Start();
+						m_speedUpParticle.Start();
 					}
 					RandomData angleData = new RandomData();
 					angleData.baseValue = m_angle;
-					m_speederederUpParticle.GetEmitter(0).Angle = angleData;
+					m_speedUpParticle.GetEmitter(0).Angle = angleData;
 				}
 				else
 				{
-					m_speederederUpParticle.Finishup();
+					m_speedUpParticle.Finishup();
 					m_speed_paused = true;
 				}
 			}
@@ -801,7 +801,7 @@ namespace Piratfisk
 			m_powerUpParticle.Draw(ref spriteBatch);
 			if ( m_spedUp )
 			{
-				m_speederederUpParticle.Draw(ref spriteBatch);
+				m_speedUpParticle.Draw(ref spriteBatch);
 			}
 
 			m_spawnPoff.Draw(ref spriteBatch);
@@ -899,7 +899,7 @@ namespace Piratfisk
 				m_insaneParticles.Stop();
 				m_powerUpParticle.Stop();
 				m_powerUpParticle.Reset();
-				m_speederederUpParticle.Stop();
+				m_speedUpParticle.Stop();
 
 				m_respawning = true;
 				m_animation = AnimationFactory.GetInstance().GetAnimation("ShipSinking");

@@ -64,9 +64,9 @@ namespace Piratfisk.DefenceCannons
         private void CalculateTargetAngle()
         {
             Vector2 dirToTargetNow = Vector2.Normalize(m_target.Position - m_cannon.BallStartPosition);
-            Vector2 pTangentialSpeed = m_target.Velocity - dirToTargetNow * m_cannon.ProjectileSpeed;
+            Vector2 tangentialSpeed = m_target.Velocity - dirToTargetNow * m_cannon.ProjectileSpeed;
             Vector2 targetPosition = m_target.Position - m_cannon.Position;
-            float time = targetPosition.Length() / pTangentialSpeed.Length();
+            float time = targetPosition.Length() / tangentialSpeed.Length();
 
             Vector2 prediction = m_target.Position + m_target.Velocity * time;
             // If the players prediction isn't in our field of view, we aim at the player instead.

@@ -169,12 +169,12 @@ namespace Piratfisk.Effects
             int pointCount = m_points.Count;
 
             // Find out if spline is cyclic or not
-            bool cacheFlag;
+            bool cyclic;
 
             if (m_points[0].Equals(m_points[pointCount - 1]))
-                cacheFlag = true;
+                cyclic = true;
             else
-                cacheFlag = false;
+                cyclic = false;
 
             m_tangents.Clear();
 
@@ -186,7 +186,7 @@ namespace Piratfisk.Effects
                 //point at (controlPoint + 1) and then scaling the result by 0.5f.                
                 if (i == 0)
                 {
-                    if (cacheFlag)
+                    if (cyclic)
                     {
                         // First and last tangent are the same if spline is cyclic.
                         m_tangents.Add(0.5f * (m_points[1] - m_points[pointCount - 2]));
@@ -202,7 +202,7 @@ namespace Piratfisk.Effects
 
                 if (i == pointCount - 1)
                 {
-                    if (cacheFlag)
+                    if (cyclic)
                     {
                         // First and last tangent are the same if spline is cyclic.
                         m_tangents.Add(m_tangents[0]);
