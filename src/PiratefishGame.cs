@@ -58,7 +58,7 @@ namespace Piratfisk
             m_graphics.PreferredBackBufferWidth = 1280;
             m_graphics.PreferredBackBufferHeight = 720;
 
-            TargetElapsedTime = TimeSpan.FromSeconds(1.0 / 45.0);
+            TargetElapsedTime = TimeSpan.FromSeconds(1.0 / m_numberOfUpdatesPerSecond);
             IsFixedTimeStep = true;
 
             Content.RootDirectory = "Content";

@@ -328,7 +328,7 @@ namespace Piratfisk
 					float x = 0f;
 					float y = 0f;
 					float distance = 100f;
-					float side = 1f;
+					float side = Cannon.RIGHT;
 
 					// Get to work
 					x = float.Parse(cannonElement.GetAttribute("x"), FileParsing.Culture);
@@ -338,11 +338,11 @@ namespace Piratfisk
 					switch(cannonElement.GetAttribute("side"))
 					{
 						case "left":
-							side = -1f;
+							side = Cannon.LEFT;
 							break;
 						case "right":
 						default:
-							side = 1f;
+							side = Cannon.RIGHT;
 							break;
 					}
 

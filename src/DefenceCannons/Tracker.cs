@@ -89,11 +89,11 @@ namespace Piratfisk.DefenceCannons
 
             if (requestedAngle < m_cannon.MinAngle)
             {
-                requestedAngle += (float)(2 * Math.PI);
+                requestedAngle += MathHelper.TwoPi;
             }
             else if (requestedAngle > m_cannon.MaxAngle)
             {
-                requestedAngle -= (float)(2 * Math.PI);
+                requestedAngle -= MathHelper.TwoPi;
             }
 
             float center = length;

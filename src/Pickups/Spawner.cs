@@ -96,7 +96,7 @@ namespace Piratfisk.Pickups
             {
                 pos = RandomVector(120f, 120f, 1060f, 600f);
                 temp_obj = new CollisionObject(pos, radius, CollisionObject.CollisionGroup.POWERUP);
-            } while (GameSettings.QuadTree.TestCollision(temp_obj, 65535u));
+            } while (GameSettings.QuadTree.TestCollision(temp_obj, (uint)CollisionObject.CollisionGroup.ALL));
 
             m_threshold = GetThreshold();
             GameObject go = null;

@@ -204,8 +204,8 @@ namespace Piratfisk.QuadTree
             m_dynamicObjects = null;
             m_staticObjects = null;
 
-            m_nodes = new QuadTreeNode[4];
-            for (int i = 0; i < 4; i++)
+            m_nodes = new QuadTreeNode[(int)Node.NumberOfNodes];
+            for (int i = 0; i < (int)Node.NumberOfNodes; i++)
             {
                 int x = m_area.X + (i % 2) * (m_area.Width / 2);
                 int y = m_area.Y + (i / 2) * (m_area.Height / 2);
@@ -241,7 +241,7 @@ namespace Piratfisk.QuadTree
                                                 (int)(data.Object.Radius * 2.0f),
                                                 (int)(data.Object.Radius * 2.0f));
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)Node.NumberOfNodes; i++)
             {
                 Rectangle area = m_nodes[i].Area;
                 if (area.Intersects(objectArea) == true)
@@ -316,7 +316,7 @@ namespace Piratfisk.QuadTree
             {
                 // reset old value
                 obj.ActiveNodes.Clear();
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < (int)Node.NumberOfNodes; i++)
                 {
                     if (this.m_nodes[i].m_area.Intersects(objectArea))
                         this.m_nodes[i].AddObject(data, true);
