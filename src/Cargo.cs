@@ -76,7 +76,7 @@ namespace Piratfisk
             base.LoadContent(graphicsDevice, contentManager);
 
             m_waves = ParticleFactory.Instance().CreateParticleSystem("PickupRings");
-            m_waves.Position = m_position; ;
+            m_waves.Position = m_position;
             m_glitter = ParticleFactory.Instance().CreateParticleSystem("PickupGlitter");
             m_glitter.Position = m_position;
         }

@@ -97,7 +97,7 @@ namespace Piratfisk
             float bestAim = -1;
             for (int i = 0; i < m_stats.Length; i++)
             {
-                float currentAim = (float)m_stats[i].ShootsHit / (float)m_stats[i].ShootsFired;
+                float currentAim = (float)m_stats[i].ShootsHit / m_stats[i].ShootsFired;
                 if (currentAim > bestAim)
                 {
                     bestAim = currentAim;
@@ -113,7 +113,7 @@ namespace Piratfisk
             float worstAim = 2;
             for (int i = 0; i < m_stats.Length; i++)
             {
-                float currentAim = (float)m_stats[i].ShootsHit / (float)m_stats[i].ShootsFired;
+                float currentAim = (float)m_stats[i].ShootsHit / m_stats[i].ShootsFired;
                 if (currentAim < worstAim)
                 {
                     worstAim = currentAim;

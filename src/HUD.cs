@@ -132,7 +132,7 @@ namespace Piratfisk
             if (m_harbor.Treasure.Value != (int)m_treasureValueToPrint)
             {
                 if (Math.Abs(m_harbor.Treasure.Value - m_treasureValueToPrint) < m_treasureValueSpeed * deltaTime)
-                    m_treasureValueToPrint = (float)m_harbor.Treasure.Value;
+                    m_treasureValueToPrint = m_harbor.Treasure.Value;
                 else
                 {
                     m_treasureValueSpeed = Math.Max(m_treasureValueSpeed, Math.Max(Math.Abs(m_harbor.Treasure.Value - m_treasureValueToPrint), m_treasureValueBaseSpeed));

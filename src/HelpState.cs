@@ -58,8 +58,7 @@ namespace Piratfisk
             m_maxSlides = 3;
             for (int i = m_currentSlide; i <= m_maxSlides; i++)
             {
-                string tmpString = "Textures\\Menu\\Help_Slide" + i + "_BG";
-                m_Slides.Add(m_contentManager.Load<Texture2D>(tmpString));
+                m_Slides.Add(m_contentManager.Load<Texture2D>("Textures\\Menu\\Help_Slide" + i + "_BG"));
             }
 
             m_background = m_contentManager.Load<Texture2D>("Textures\\Menu\\MenuBackground");

@@ -11,7 +11,7 @@ namespace Piratfisk
 {
     /**
      * @brief A parser for loading level configuration files in a hierarchical
-     * format using the XML document format (XDF).
+     * XML format.
      * 
      * File buiders itterate the document nodes and creates game objects based
      * on their attributes. Attributes are overridden by lower nodes in the
@@ -1017,7 +1017,7 @@ namespace Piratfisk
                 while(facing < 0.0f)
                 {
                     facing += MathHelper.TwoPi;
-                };
+                }
                 while(facing > MathHelper.TwoPi)
                 {
                     facing -= MathHelper.TwoPi;

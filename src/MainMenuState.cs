@@ -9,7 +9,7 @@ namespace Piratfisk
     class MainMenuState : State
     {
         const float m_gamepadTime = 0.2f;
-        private Microsoft.Xna.Framework.Vector2 m_fireOffset = new Vector2(315.0f, 28.0f);
+        private Vector2 m_fireOffset = new Vector2(315.0f, 28.0f);
         private Texture2D m_background, m_textFull, m_textTrial;
         private ImageObject m_markerObject;
         private Vector2 m_textPos;
@@ -86,7 +86,7 @@ namespace Piratfisk
             Texture2D glowMask = m_contentManager.Load<Texture2D>("Textures\\Effect\\MainMenuGlowMask");
 
             Matrix transform = Matrix.CreateTranslation(-640f, -360f, 0);
-            Matrix matrix = Matrix.CreateOrthographic((float)m_graphicsDevice.Viewport.Width, -(float)m_graphicsDevice.Viewport.Height, -1f, 1);
+            Matrix matrix = Matrix.CreateOrthographic(m_graphicsDevice.Viewport.Width, -m_graphicsDevice.Viewport.Height, -1f, 1);
 
             glowEffect.Parameters["Translation"].SetValue(transform);
             glowEffect.Parameters["Projection"].SetValue(matrix);
@@ -128,7 +128,7 @@ namespace Piratfisk
             else if(m_angle < -10)
                 m_angleSpeed = 10;
 
-            m_fireParticle.GetEmitter(0).VelocityX = new Piratfisk.RandomData(0, 0, m_angle);
+            m_fireParticle.GetEmitter(0).VelocityX = new RandomData(0, 0, m_angle);
             m_fireParticle.Position = m_markerObject.Position + m_fireOffset;
             m_fireParticle.Update(deltaTime);
 

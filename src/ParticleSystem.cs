@@ -118,9 +118,7 @@ namespace Piratfisk
         public int GetEmitterIndex(string emitterName)
         {
             m_emitterToSearchFor = emitterName;
-            int index = m_emitters.FindIndex(CheckEmitter);
-
-            return index;
+            return m_emitters.FindIndex(CheckEmitter);
         }
         public ParticleEmitter GetEmitter(int index)
         {

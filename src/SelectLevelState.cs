@@ -128,8 +128,7 @@ namespace Piratfisk
             DirectoryInfo info = new DirectoryInfo(m_folder);
             foreach (FileInfo file in info.GetFiles("*.xml"))
             {
-                string filename = file.Name;
-                m_levelFileList.Add(filename);
+                m_levelFileList.Add(file.Name);
             }
             m_levelFileList.Sort(StringComparer.OrdinalIgnoreCase); // in name order, as Windows lists them
 

@@ -363,7 +363,7 @@ namespace Piratfisk
         private void DrawNotifications(SpriteBatch spriteBatch)
         {
             int playersPlaying = CountPlayers();
-            bool notEnoughPlayers = playersPlaying < 2 ? true : false;
+            bool notEnoughPlayers = playersPlaying < 2;
 
             if (notEnoughPlayers)
             {

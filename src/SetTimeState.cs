@@ -313,7 +313,7 @@ namespace Piratfisk
 			AudioManager.Instance().PlaySound("Menu_Enter");
 			GameSettings.GameTime = TimeSpan.FromMinutes(m_minutes);
 			GameSettings.SetGameTime = (float)GameSettings.GameTime.TotalSeconds;
-			Spawner.UseProfile((Spawner.SpawnProfile)((int)(m_pickupAnim.CurrentFrame % 5)));
+			Spawner.UseProfile((Spawner.SpawnProfile)(m_pickupAnim.CurrentFrame % 5));
 			PiratefishGame.NextState( new States.GameStateController( new GameState( m_graphicsDevice, m_contentManager ), this.m_graphicsDevice, m_contentManager ) );
         }
 

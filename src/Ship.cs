@@ -695,7 +695,7 @@ namespace Piratfisk
 			else
 			{
 				m_goldGlitter.Start();
-				m_goldGlitter.GetEmitter(0).EmissionRate = ((float)m_treasure.Value) / ((float)m_treasure.Capacity) * 20f;
+				m_goldGlitter.GetEmitter(0).EmissionRate = (float)m_treasure.Value / m_treasure.Capacity * 20f;
 			}
 			
 			// Heal while inside an island area

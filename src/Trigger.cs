@@ -22,7 +22,7 @@ namespace Piratfisk
         public void CollisionWith(CollisionObject collisionObject)
         {
             m_eval = collisionObject;
-            if (!m_Collisions.Exists((Eval)))
+            if (!m_Collisions.Exists(Eval))
             {
                 m_Collisions.Add(collisionObject);
 
@@ -39,7 +39,7 @@ namespace Piratfisk
         public void NoCollisionWith(CollisionObject collisionObject)
         {
             m_eval = collisionObject;
-            if (m_Collisions.Exists((Eval)))
+            if (m_Collisions.Exists(Eval))
             {
                 m_Collisions.Remove(collisionObject);
 

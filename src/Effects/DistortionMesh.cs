@@ -95,7 +95,7 @@ namespace Piratfisk.Effects
                 for (int i = 0; i < m_rows - 1; i++)
                 {
                     GameSettings.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleStrip,
-                        m_columns * i, 0, ((int)m_columns - 1) * 2);
+                        m_columns * i, 0, (m_columns - 1) * 2);
                 }
             }
 

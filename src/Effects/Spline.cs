@@ -112,7 +112,7 @@ namespace Piratfisk.Effects
         public Vector2 Interpolate(float t)
         {
             // Calculate index in the collection of control points
-            float v = t * (float)(m_points.Count-1);
+            float v = t * (m_points.Count - 1);
 
             int fromIndex = (int)v;
             // Assign new t value
