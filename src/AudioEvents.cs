@@ -39,6 +39,8 @@ namespace Piratfisk
 
         public void StartShipMovementLoop()
         {
+            m_movementLoop.Stop(AudioStopOptions.Immediate);
+            m_movementLoop.Dispose();
             m_movementLoop = AudioManager.Instance().PlaySound("Ship_movement_loop");
         }
 

@@ -132,9 +132,17 @@ namespace Piratfisk
         private void OnGraphicsDeviceReset(object sender, EventArgs e)
         {
             m_regenerateImages = true;
+            if (m_aquiredAwards != null)
+                m_aquiredAwards.Dispose();
             m_aquiredAwards = CreateRenderTarget(GameSettings.GraphicsDevice, 1, m_scrollArea.Image.Width - 3, m_awards.Height * m_awards.TotalFrames, SurfaceFormat.Color);
         }
 
+
+        public override void UnloadContent(ContentManager contentManager)
+        {
+            GameSettings.GraphicsDevice.DeviceReset -= OnGraphicsDeviceReset;
+            base.UnloadContent(contentManager);
+        }
 
         public static void LoadAnimations(ContentManager contentManager)
         {

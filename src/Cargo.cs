@@ -134,7 +134,7 @@ namespace Piratfisk
             if (collisionObject.Group == CollisionObject.CollisionGroup.SHIP)
             {
                 Ship ship = (collisionObject.Tag as Ship);
-                if (ship != null)
+                if (ship != null && this.Visible) // hidden once taken
                 {
                     this.PickFromSea(ship);
                 }

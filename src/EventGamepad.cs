@@ -298,7 +298,7 @@ namespace Piratfisk
         private static void ThrowIfOutOfRange(int pGamepadID)
         {
             if (pGamepadID < 0 || pGamepadID > 3)
-                throw new ArgumentOutOfRangeException("Invalid range for gamepad identifer. Expected 0-3.", "pGamepadID");
+                throw new ArgumentOutOfRangeException("pGamepadID", "Invalid range for gamepad identifer. Expected 0-3.");
         }
     }
 }

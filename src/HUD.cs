@@ -148,6 +148,7 @@ namespace Piratfisk
 
             //Check whether this player is in lead
             float maxTreasure = 0;
+            m_leader = false;
             foreach (HarborIsland harbor in GameSettings.PlayerHarbors)
 			{
                 if (harbor != null && harbor.Treasure.Value > maxTreasure)

@@ -47,7 +47,7 @@ namespace Piratfisk
             }
             else
             {
-                m_iterationStepSize = m_endDirection.Length() / (m_iterations + 1); // calculated
+                m_iterationStepSize = m_endDirection.Length() / m_iterations; // calculated
             }
             m_endDirection.Normalize();
 

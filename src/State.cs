@@ -81,7 +81,7 @@ namespace Piratfisk
                 effect.LoadContent(m_graphicsDevice, m_contentManager);
                 m_effects.Add(effect);
             }
-            while (m_removeQueue.Count > 0)
+            while (m_removeEffectQueue.Count > 0)
             {
                 m_effects.Remove(m_removeEffectQueue.Dequeue());
             }

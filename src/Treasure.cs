@@ -27,17 +27,17 @@ namespace Piratfisk
         public int Capacity
         {
             get { return m_capacity; }
-            set { m_capacity = value; }
+            set { m_capacity = value; Clamp(); }
         }
 
         /// <summary>
-        /// Gets the free space in the treasure instance.
+        /// Gets the free space in the treasure instance; int.MaxValue if the capacity is 0 or less.
         /// </summary>
         public int FreeSpace
         {
             get
             {
-                return m_capacity - m_value;
+                return m_capacity > 0 ? m_capacity - m_value : int.MaxValue;
             }
         }
         

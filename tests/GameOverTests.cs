@@ -35,6 +35,9 @@ namespace Piratfisk.Tests
                 Assert.Equal(30f, GameHost.Field<float>(huds[0], "m_treasureValueToPrint"));
                 Assert.True(huds[0].Leader);
                 Assert.False(huds[1].Leader);
+                GameSettings.PlayerHarbors[0].Treasure.Value = 0;
+                huds[0].Update(0.1f);
+                Assert.False(huds[0].Leader);
             }, everyFrame: WhenPlaying(() => GameSettings.PlayerHarbors[0].Treasure.Value = 30));
         }
 
@@ -48,6 +51,8 @@ namespace Piratfisk.Tests
                 Assert.IsType<MainMenuState>(PiratefishGame.CurrentState);
                 Assert.Equal(new[] { "GameStateStarting", "GameStatePlaying", "GameStateEnding", "GameOverState", "MainMenuState" }, seen);
                 Assert.True(critical);
+                Delegate reset = GameHost.Field<Delegate>(GameSettings.GraphicsDevice, "DeviceReset");
+                Assert.DoesNotContain(reset == null ? new Delegate[0] : reset.GetInvocationList(), handler => handler.Target is AwardList);
             }, everyFrame: () =>
             {
                 IGameState match = MatchState();
@@ -92,6 +97,9 @@ namespace Piratfisk.Tests
                 Assert.Equal(new[] { 0, 4, 5, 7 }, GameHost.Field<List<int>>(lists[0], "m_awardList"));
                 Assert.Equal(new[] { 1, 2, 3, 6, 8 }, GameHost.Field<List<int>>(lists[1], "m_awardList"));
                 Assert.Empty(GameHost.Field<List<int>>(lists[2], "m_awardList"));
+                RenderTarget2D awards = GameHost.Field<RenderTarget2D>(lists[0], "m_aquiredAwards");
+                GameHost.Field<EventHandler<EventArgs>>(GameSettings.GraphicsDevice, "DeviceReset")(GameSettings.GraphicsDevice, EventArgs.Empty);
+                Assert.True(awards.IsDisposed);
             }, everyFrame: () =>
             {
                 setUp();

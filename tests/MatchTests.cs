@@ -92,6 +92,12 @@ namespace Piratfisk.Tests
                 Assert.InRange(Ship(1).Position.Y, 0, start1.Y - 60);
                 Assert.Equal(-MathHelper.PiOver2, Ship(1).Angle, 0.01f);
                 Assert.Equal(start2, Ship(2).Position);
+                // the wake's line (60 long, 10 particles) is covered to its end: 6 apart
+                LineEmitter wake = (LineEmitter)GameHost.Field<ParticleSystem>(Ship(1), "m_waves").GetEmitter(0);
+                List<Particle> particles = GameHost.Field<List<Particle>>(wake, "m_particles");
+                int first = particles.Count;
+                wake.SpawnLineParticle();
+                Assert.Equal(54f, Vector2.Distance(GameHost.Field<Vector2>(particles[first], "m_position"), GameHost.Field<Vector2>(particles[first + 9], "m_position")), 0.01f);
             }, everyFrame: WhenPlaying(() =>
             {
                 Ship(1).Position = start1 = new Vector2(400, 400);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Piratfisk.Objects;
@@ -99,6 +100,9 @@ namespace Piratfisk.Tests
                 GameStatePaused paused = Assert.IsType<GameStatePaused>(MatchState());
                 LifetimeObject notice = Assert.Single(GameHost.Field<List<GameObject>>(paused, "m_objects").OfType<LifetimeObject>());
                 Assert.IsType<DisconnectedControllerNotification>(notice.GameObject);
+                Assert.Equal("pGamepadID", Assert.Throws<ArgumentOutOfRangeException>(() => EventGamepad.FromGamepadID(4)).ParamName);
+                GameHost.Field<GameStateController>(paused, "m_controller").PopState();
+                Assert.IsType<GameStatePlaying>(MatchState());
             });
         }
     }

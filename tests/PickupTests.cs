@@ -60,6 +60,15 @@ namespace Piratfisk.Tests
                 Drop(new Money(Ship(1).Position, 15));
                 Drop(new CargoUpgrade(Ship(1).Position + new Vector2(0, 30), 15, 2500));
             }));
+            // two ships over one pickup in the same collision pass: one of them takes it
+            GameHost.Play(this, 2, SetupTests.ToMatch(2) + "wait 5\n", () =>
+            {
+                Assert.Equal(1, GameStats.GetPlayerStats(1).PickupsCollected + GameStats.GetPlayerStats(2).PickupsCollected);
+            }, everyFrame: WhenPlaying(() =>
+            {
+                Ship(1).Position = Ship(2).Position = new Vector2(300, 420);
+                Drop(new Money(Ship(1).Position, 15));
+            }));
         }
 
         [Fact]

@@ -74,6 +74,15 @@ namespace Piratfisk.Tests
         }
 
         [Fact]
+        public void NoCapacityLeavesRoomAndALoweredCapacityCutsTheValue()
+        {
+            Assert.True(new Treasure(50, 0).FreeSpace > 0);
+            Treasure treasure = new Treasure(80, 100);
+            treasure.Capacity = 60;
+            Assert.Equal(60, treasure.Value);
+        }
+
+        [Fact]
         public void LeavingOneCircleOfAnIslandKeepsTheShipInItsOtherCircle()
         {
             // the deposit has a ring of 110 round 640, 360 and one of 60 round 640, 450

@@ -107,7 +107,7 @@ namespace Piratfisk.DefenceCannons
             {
                 m_cannon.CurrentTurnSpeed = -m_cannon.TurnSpeed;
             }
-            m_cannon.RequestedAngleDifference = (float)Math.Acos(Vector2.Dot(direction, m_cannon.Direction));
+            m_cannon.RequestedAngleDifference = (float)Math.Acos(MathHelper.Clamp(Vector2.Dot(direction, m_cannon.Direction), -1f, 1f));
             m_cannon.SetTargetAngle(requestedAngle, uncertaintyAngle);
 
             #endregion

@@ -95,13 +95,17 @@ namespace Piratfisk.Effects
         /// <returns>The index of the control point within range, or -1 if none is close enough</returns>
         public int GetClosestPointIndex(Vector2 point, float maxDistance)
         {
+            int closest = -1;
             for (int i = 0; i < m_points.Count; i++)
             {
                 float dist = Vector2.Distance(point, m_points[i]);
                 if (dist <= maxDistance)
-                    return i;
+                {
+                    maxDistance = dist;
+                    closest = i;
+                }
             }
-            return -1;
+            return closest;
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Piratfisk.Pickups
             {
                 Ship ship = collisionObject.Tag as Ship;
 
-                if (ship != null)
+                if (ship != null && Visible) // hidden once taken
                 {
                     PickFromSea(ship);
                 }

@@ -193,7 +193,7 @@ namespace Piratfisk.Pickups
             if (collisionObject.Group == CollisionObject.CollisionGroup.SHIP)
             {
                 Ship ship = collisionObject.Tag as Ship; //Retrieves CollisionObject's tag
-                if (ship != null)
+                if (ship != null && Visible) // hidden once taken
                 { 
                     PickFromSea(ship); 
                 }

@@ -121,7 +121,7 @@ namespace Piratfisk.Pickups
             if (collisionObject.Group == CollisionObject.CollisionGroup.SHIP)
             {
                 Ship ship = collisionObject.Tag as Ship;
-                if (ship != null)
+                if (ship != null && this.Visible) // hidden once taken
                     this.PickFromSea(ship);
             }
         }

@@ -139,7 +139,7 @@ namespace Piratfisk.Pickups
 			if (collisionObject.Group == CollisionObject.CollisionGroup.SHIP)
 			{
 				Ship ship = collisionObject.Tag as Ship;
-				if (ship != null) PickFromSea( ship );
+				if (ship != null && Visible) PickFromSea( ship ); // hidden once taken
 			}
 		}
 		#endregion

@@ -86,8 +86,11 @@ namespace Piratfisk.States
 
             // If the controller has been initiated previously (not the starting state)
             if (m_state != null)
-                // Exits the previous state
+            {
+                // Exits the previous state and keeps it for PopState
                 m_state.internalExit();
+                m_stack.Push(m_state);
+            }
             // Update the current state
             m_state = state;
             state.internalEnter();
